@@ -134,7 +134,7 @@ namespace KSoConseWCF
             Log("ProgramLogin", pDataIN);
             pDataOUT = new object[0];
             pStError = "";
-            if (pDataIN == null || pDataIN.Length < 2 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0])) || string.IsNullOrEmpty(Convert.ToString(pDataIN[1])))
+            if (pDataIN.Length < 2 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0])) || string.IsNullOrEmpty(Convert.ToString(pDataIN[1])))
             {
                 pStError = "Usuario o clave vacíos";
                 return 1;
