@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KSoConseBD;
@@ -52,6 +53,20 @@ public class KSoConseTests : IDisposable
         return nombre;
     }
 
+    // Una tabla cuya inserción tarda unos dos segundos en el servidor.
+    string TablaLenta(string nombre)
+    {
+        Sql("CREATE TABLE " + nombre + "(ID)");
+        Sql("CREATE TABLE " + nombre + "_N AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 120) SELECT x FROM c");
+        Sql("CREATE TRIGGER " + nombre + "_T AFTER INSERT ON " + nombre + " BEGIN SELECT count(*) FROM " + nombre + "_N a, " + nombre + "_N b, " + nombre + "_N c, " + nombre + "_N d; END");
+        return nombre;
+    }
+
+    void PlazoCorto()
+    {
+        ((IContextChannel)typeof(KSoConse).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(k)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+    }
+
     [Fact]
     public void ProgramLoginRechazaClaveVacia()
     {
@@ -82,6 +97,9 @@ public class KSoConseTests : IDisposable
         Assert.Equal(new object[] { "1", "uno", "2", "dos" }, Sql("SELECT * FROM APL"));
         Assert.Contains("X", (string)k.AS_ApplyUpdates("APL", "ID\tX\n3\tz", 0, out errores, ref owner));
         Assert.Equal(1, errores);
+        PlazoCorto();
+        Assert.Throws<COMException>(() => k.AS_ApplyUpdates(TablaLenta("APL2"), "ID\n1", 0, out errores, ref owner));
+        Assert.Equal(new object[] { 1L }, Sql("SELECT COUNT(*) FROM APL2"));
     }
 
     [Fact]
@@ -158,6 +176,9 @@ public class KSoConseTests : IDisposable
         string error;
         Assert.Equal(-1, k.EjecutarSQL(new object[] { "SELECT * FROM NO_HAY" }, out salida, out error));
         Assert.Contains("NO_HAY", error);
+        PlazoCorto();
+        Assert.Throws<COMException>(() => k.EjecutarSQL(new object[] { "INSERT INTO " + TablaLenta("LEN") + " VALUES (1)" }, out salida, out error));
+        Assert.Equal(new object[] { 1L }, Sql("SELECT COUNT(*) FROM LEN"));
     }
 
     [Fact]
@@ -186,6 +207,7 @@ public class KSoConseTests : IDisposable
         Assert.Equal("ID\tNOMBRE\n1\tuno\n2\tdos", k.AS_GetRecords("REI", -1, out filas, 0, "", ref parametros, ref owner));
         host.Close();
         host = KSoConseWCF.Program.Abrir(puerto);
+        Assert.Throws<COMException>(() => Sql("SELECT COUNT(*) FROM REI"));
         Assert.Equal(new object[] { 2L }, Sql("SELECT COUNT(*) FROM REI"));
     }
 }

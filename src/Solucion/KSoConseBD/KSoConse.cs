@@ -44,8 +44,8 @@ namespace KSoConseBD
                 throw new COMException(ex.Message);
             }
             catch (CommunicationException){ InicializaServer(); object atPropDist = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return (atPropDist == null) ? (System.DBNull.Value) : (atPropDist); }
-            catch (TimeoutException) { InicializaServer();
-                object atPropDist = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return (atPropDist == null) ? (System.DBNull.Value) : (atPropDist); }
+            catch (TimeoutException ex) { InicializaServer();
+                throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex)
             {
                 throw new COMException(ex.GetType().FullName + ex.Message);
@@ -265,7 +265,7 @@ namespace KSoConseBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {
@@ -413,14 +413,10 @@ namespace KSoConseBD
                 pDataOUT = pDataOUTin;
                 return liComprobante;
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] ArrPrograma = (object[])pDataIN;
-                object[] pDataOUTin;
-                int liComprobante = com.EjecutarSQL(ArrPrograma, out pDataOUTin, out pStError);
-                pDataOUT = pDataOUTin;
-                return liComprobante;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
