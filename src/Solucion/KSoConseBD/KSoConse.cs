@@ -36,14 +36,13 @@ namespace KSoConseBD
         {
             try
             {
-                object atPropDist = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (atPropDist == null) ? (System.DBNull.Value) : (atPropDist);
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException){ InicializaServer(); object atPropDist = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return (atPropDist == null) ? (System.DBNull.Value) : (atPropDist); }
+            catch (CommunicationException){ InicializaServer(); return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value; }
             catch (TimeoutException ex) { InicializaServer();
                 throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex)
@@ -59,9 +58,9 @@ namespace KSoConseBD
             if (Params is DBNull)
                 Params = "";
             object[] DataIN;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 DataIN = (object[])Params;
-            else { DataIN = new object[1]; DataIN[0] = Params; };
+            else { DataIN = new object[1]; DataIN[0] = Params; }
             try
             {
                 object atPropDist = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
@@ -97,7 +96,7 @@ namespace KSoConseBD
         {
 
             object[] dataIN;
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
                 dataIN = (object[])Data;
             else
             {
@@ -145,9 +144,7 @@ namespace KSoConseBD
         {
             try
             {
-                object atPropDist =  com.AS_GetParams(ProviderName, ref OwnerData);
-                return atPropDist;
-               
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -165,8 +162,7 @@ namespace KSoConseBD
         {
             try
             {
-                object atPropDist = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return atPropDist;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -257,8 +253,6 @@ namespace KSoConseBD
             }
             catch (CommunicationException ex)
             {
-                if (((IClientChannel)com).State != System.ServiceModel.CommunicationState.Opened)
-                    throw new COMException(ex.Message);
                 throw new COMException(ex.Message);
             }
             catch (TimeoutException ex)
@@ -276,7 +270,7 @@ namespace KSoConseBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] DataIN;
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
             {
                 DataIN = new object[1];
                 DataIN[0] = "";
@@ -336,12 +330,8 @@ namespace KSoConseBD
 
             try
             {
-                object[] ArrPrograma = (object[])pArrPrograma;
-
                 object[] pDataOUTin;
-
-
-                com.BuscarPathProgramaArreglo(ArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTin);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTin);
                 pDataOUT = pDataOUTin;
             }
             catch (FaultException ex)
@@ -358,9 +348,7 @@ namespace KSoConseBD
 
             try
             {
-                object[] ArrPrograma = (object[])pDataIN;
-                int liComprobante = com.GenerarRMT(ArrPrograma);
-                return liComprobante;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -377,9 +365,7 @@ namespace KSoConseBD
 
             try
             {
-                object[] ArrPrograma = (object[])pDataIN;
-
-                com.AsignaEmpresa(ArrPrograma);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -394,9 +380,8 @@ namespace KSoConseBD
         {
             try
             {
-                object[] ArrPrograma = (object[])pDataIN;
                 object[] pDataOUTin;
-                int liComprobante = com.EjecutarSQL(ArrPrograma, out pDataOUTin, out pStError);
+                int liComprobante = com.EjecutarSQL((object[])pDataIN, out pDataOUTin, out pStError);
                 pDataOUT = pDataOUTin;
                 return liComprobante;
             }
@@ -407,9 +392,8 @@ namespace KSoConseBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] ArrPrograma = (object[])pDataIN;
                 object[] pDataOUTin;
-                int liComprobante = com.EjecutarSQL(ArrPrograma, out pDataOUTin, out pStError);
+                int liComprobante = com.EjecutarSQL((object[])pDataIN, out pDataOUTin, out pStError);
                 pDataOUT = pDataOUTin;
                 return liComprobante;
             }
@@ -435,10 +419,10 @@ namespace KSoConseBD
         {
             if (com != null)
             {
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((ICommunicationObject)((System.ServiceModel.IClientChannel)(com))).Close();
+                    ((IClientChannel)com).Close();
             }
         }
     }
