@@ -63,9 +63,9 @@ namespace KSoConseBD
             else { DataIN = new object[1]; DataIN[0] = Params; }
             try
             {
-                object atPropDist = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
+                object loRegistros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
                 Params = "";
-                return atPropDist;
+                return loRegistros;
             }
             catch (FaultException ex)
             {
@@ -74,16 +74,16 @@ namespace KSoConseBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object atPropDist = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
+                object loRegistros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
                 Params = "";
-                return atPropDist;
+                return loRegistros;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object atPropDist = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
+                object loRegistros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref DataIN, ref OwnerData);
                 Params = "";
-                return atPropDist;
+                return loRegistros;
             }
             catch (Exception ex)
             {
